@@ -147,11 +147,11 @@ namespace WebApplication1
 
             string condition = "";
 
-            if (FromBillMonth != "")
+            if (!String.IsNullOrEmpty(FromBillMonth))
             {
                 condition = condition + " AND BC_BILL_IMAGE.BILL_CYCLE_CODE >= :FromBillMonth";
             }
-            if (ToBillMonth != "")
+            if (!String.IsNullOrEmpty(ToBillMonth))
             {
                 condition = condition + " AND BILL_CYCLE_CODE <= :ToBillMonth";
             }
@@ -194,9 +194,9 @@ namespace WebApplication1
                     using (OracleDataAdapter adapter = new OracleDataAdapter(query, conn))
                     {
                         adapter.SelectCommand.Parameters.AddWithValue("ConsumerNumber", ConsumerNumber ?? "");
-                        if (FromBillMonth != "")
+                        if (!String.IsNullOrEmpty(FromBillMonth))
                             adapter.SelectCommand.Parameters.AddWithValue("FromBillMonth", FromBillMonth ?? "");
-                        if (ToBillMonth != "")
+                        if (!String.IsNullOrEmpty(ToBillMonth))
                             adapter.SelectCommand.Parameters.AddWithValue("ToBillMonth", ToBillMonth ?? "");
                         adapter.Fill(dt);
                     }
@@ -556,7 +556,7 @@ namespace WebApplication1
                                        WHERE BC_RECEIPT_HDR.CUST_NUM=:ConsumerNO AND BC_BILL_IMAGE.BILL_CYCLE_CODE=:BillMonth";
                 DataTable dt = new DataTable();
 
-                using (OracleConnection conn = new OracleConnection(GetConnectionString(Location_Code)))
+                using (OracleConnection conn = new OracleConnection(objCommon.GetConnectionByLocationCode(Location_Code)))
                 {
                     using (OracleDataAdapter adapter = new OracleDataAdapter(query, conn))
                     {
@@ -593,7 +593,7 @@ namespace WebApplication1
                                        WHERE (EBC.BC_BILL_IMAGE.CUSTOMER_NUM || CONS_CHK_DIGIT)=:ConsumerNO AND BC_BILL_IMAGE.BILL_CYCLE_CODE=:BillMonth";
             DataTable dt = new DataTable();
 
-            using (OracleConnection conn = new OracleConnection(GetConnectionString(Location_Code)))
+            using (OracleConnection conn = new OracleConnection(objCommon.GetConnectionByLocationCode(Location_Code)))
             {
                 using (OracleDataAdapter adapter = new OracleDataAdapter(query, conn))
                 {
@@ -675,7 +675,7 @@ namespace WebApplication1
                                        WHERE (EBC.BC_BILL_IMAGE.CUSTOMER_NUM || CONS_CHK_DIGIT)=:ConsumerNO AND BC_BILL_IMAGE.BILL_CYCLE_CODE=:BillMonth";
             DataTable dt = new DataTable();
 
-            using (OracleConnection conn = new OracleConnection(GetConnectionString(Location_Code)))
+            using (OracleConnection conn = new OracleConnection(objCommon.GetConnectionByLocationCode(Location_Code)))
             {
                 using (OracleDataAdapter adapter = new OracleDataAdapter(query, conn))
                 {

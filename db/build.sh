@@ -1,0 +1,7 @@
+#!/bin/sh
+# Builds db/data, the Oracle stand-in's data folder: one SQLite file a service, from schema.sql
+# and that service's rows.
+cd "$(dirname "$0")" && rm -rf data && mkdir data || exit 1
+for service in ebc dbrang dbbog; do
+    cat schema.sql "$service.sql" | sqlite3 "data/$service.db" || exit 1
+done

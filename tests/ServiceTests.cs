@@ -125,7 +125,7 @@ namespace WebApplication1.Tests
             string now = DateTime.Now.ToString("yyyyMM");
             string twoMonthsBack = DateTime.Now.AddMonths(-2).ToString("yyyyMM");
             string threeMonthsBack = DateTime.Now.AddMonths(-3).ToString("yyyyMM");
-            string database = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["OracleDataFolder"], "dbbog.db");
+            string database = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["OracleDataFolder"], "bogura.db");
             using (SqliteConnection connection = new SqliteConnection("Data Source=" + database))
             {
                 connection.Open();

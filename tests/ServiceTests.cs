@@ -37,6 +37,11 @@ namespace WebApplication1.Tests
             }
         }
 
+        static DataTable Rows(string pathAndQuery)
+        {
+            return JsonConvert.DeserializeObject<DataTable>(Get(pathAndQuery));
+        }
+
         static string Sms(string body)
         {
             return Get("GetBillInformation?Mobile=01700000000&SmsBody=" + Uri.EscapeDataString(body));
@@ -77,7 +82,7 @@ namespace WebApplication1.Tests
         [Fact]
         public void GetBillAnswersTheMonthsBill()
         {
-            DataTable bill = JsonConvert.DeserializeObject<DataTable>(Get("GetBill?LocationCode=i1&ConsumerNumber=10000023&BillMonth=202611"));
+            DataTable bill = Rows("GetBill?LocationCode=i1&ConsumerNumber=10000023&BillMonth=202611");
             Assert.Equal(1, bill.Rows.Count);
             Assert.Equal("Rahima Begum", bill.Rows[0]["CUSTOMER_NAME"]);
             Assert.Equal(1234.5, bill.Rows[0]["TOTAL_BILL"]);
@@ -88,20 +93,20 @@ namespace WebApplication1.Tests
         [Fact]
         public void GetLedgerAnswersBillsWithinTheBounds()
         {
-            Assert.Equal(new[] { "202611", "202610", "202609" }, Cycles(Get("GetLedger?LocationCode=I1&ConsumerNumber=10000015&FromBillMonth=&ToBillMonth=")));
-            Assert.Equal(new[] { "202611", "202610", "202609" }, Cycles(Get("GetLedger?LocationCode=I1&ConsumerNumber=10000015")));
-            Assert.Equal(new[] { "202611", "202610" }, Cycles(Get("GetLedger?LocationCode=I1&ConsumerNumber=10000015&FromBillMonth=202610")));
-            DataTable ledger = JsonConvert.DeserializeObject<DataTable>(Get("GetLedger?LocationCode=I1&ConsumerNumber=10000015&FromBillMonth=202609&ToBillMonth=202610"));
-            Assert.Equal(new[] { "202610", "202609" }, Cycles(JsonConvert.SerializeObject(ledger)));
+            Assert.Equal(new[] { "202611", "202610", "202609" }, Cycles(Rows("GetLedger?LocationCode=I1&ConsumerNumber=10000015&FromBillMonth=&ToBillMonth=")));
+            Assert.Equal(new[] { "202611", "202610", "202609" }, Cycles(Rows("GetLedger?LocationCode=I1&ConsumerNumber=10000015")));
+            Assert.Equal(new[] { "202611", "202610" }, Cycles(Rows("GetLedger?LocationCode=I1&ConsumerNumber=10000015&FromBillMonth=202610")));
+            DataTable ledger = Rows("GetLedger?LocationCode=I1&ConsumerNumber=10000015&FromBillMonth=202609&ToBillMonth=202610");
+            Assert.Equal(new[] { "202610", "202609" }, Cycles(ledger));
             // The 'CRV' receipt of 202610 is no payment.
             Assert.Equal("", ledger.Rows[0]["PAID_AMT"].ToString());
             Assert.Equal(1144.75, Convert.ToDouble(ledger.Rows[1]["PAID_AMT"]));
         }
 
-        static string[] Cycles(string json)
+        static string[] Cycles(DataTable ledger)
         {
             List<string> cycles = new List<string>();
-            foreach (DataRow row in JsonConvert.DeserializeObject<DataTable>(json).Rows)
+            foreach (DataRow row in ledger.Rows)
             {
                 cycles.Add(row["BILL_CYCLE_CODE"].ToString());
             }
@@ -111,7 +116,7 @@ namespace WebApplication1.Tests
         [Fact]
         public void GetConsumerInfoSearchesTheActiveDatabases()
         {
-            DataTable info = JsonConvert.DeserializeObject<DataTable>(Get("GetConsumerInfo?ConsumerNumber=20000013"));
+            DataTable info = Rows("GetConsumerInfo?ConsumerNumber=20000013");
             Assert.Equal(1, info.Rows.Count);
             Assert.Equal("Selim Reza", info.Rows[0]["CUSTOMER_NAME"]);
             Assert.Equal("Holding 45, Sherpur Road, Malotinagar Bogura-5800", info.Rows[0]["ADDRESS"]);
@@ -174,14 +179,14 @@ namespace WebApplication1.Tests
 
         static string Status(int id)
         {
-            DataTable info = JsonConvert.DeserializeObject<DataTable>(Get("GetConsumerInfo?ConsumerNumber=" + id + "1"));
+            DataTable info = Rows("GetConsumerInfo?ConsumerNumber=" + id + "1");
             return info.Rows[0]["STATUS"].ToString();
         }
 
         [Fact]
         public void PublicHelpersRenderLedgerRows()
         {
-            DataTable ledger = JsonConvert.DeserializeObject<DataTable>(Get("GetLedger?LocationCode=I1&ConsumerNumber=10000015"));
+            DataTable ledger = Rows("GetLedger?LocationCode=I1&ConsumerNumber=10000015");
             Service1 service = new Service1();
             Assert.Contains("\"TOTAL_BILL\":2326.5", service.DataTableToJSONWithJSONNet(ledger));
             Assert.Contains("\"TOTAL_BILL\":2326.5", service.DataTableToJSONWithJavaScriptSerializer(ledger));

@@ -42,7 +42,7 @@ namespace WebApplication1
             string[] Receive = SmsBody.TrimStart().TrimEnd().ToUpper().Split(' ');
             string Sendmessage = "";
 
-            if (Receive.Length != 6)
+            if (Receive.Length != 6 || !Receive[5].Contains("-"))
                 Sendmessage += "Dear User\n Incorrect formate. Type RP <space> WELROBEX<space> B/P <space> LOCATION_CODE<SPACE> CONSUMER_NO<SPACE> BILLMONTH";
 
             else
@@ -763,11 +763,11 @@ namespace WebApplication1
                     {
                         if (j < table.Columns.Count - 1)
                         {
-                            JSONString.Append("\"" + table.Columns[j].ColumnName.ToString() + "\":" + "\"" + table.Rows[i][j].ToString() + "\",");
+                            JSONString.Append("\"" + table.Columns[j].ColumnName.ToString() + "\":" + Newtonsoft.Json.JsonConvert.ToString(table.Rows[i][j].ToString()) + ",");
                         }
                         else if (j == table.Columns.Count - 1)
                         {
-                            JSONString.Append("\"" + table.Columns[j].ColumnName.ToString() + "\":" + "\"" + table.Rows[i][j].ToString() + "\"");
+                            JSONString.Append("\"" + table.Columns[j].ColumnName.ToString() + "\":" + Newtonsoft.Json.JsonConvert.ToString(table.Rows[i][j].ToString()));
                         }
                     }
 

@@ -58,6 +58,7 @@ namespace WebApplication1.Tests
         {
             Assert.StartsWith("Dear User\n Incorrect formate.", Sms("RP WELROBEX B I1 10000015"));
             Assert.StartsWith("Dear User\n Incorrect formate.", Sms("RP WELROBEX X I1 10000015 SEP-26"));
+            Assert.StartsWith("Dear User\n Incorrect formate.", Sms("RP WELROBEX B I1 10000015 SEP"));
         }
 
         [Fact]

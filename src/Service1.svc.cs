@@ -24,7 +24,7 @@ using WebApplication1.Common;
 
 namespace WebApplication1
 {
-    [AspNetCompatibilityRequirementsAttribute(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]
+    [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]
     public class Service1 : IBillService
     {
         dalCommon objCommon = new dalCommon();
@@ -225,7 +225,7 @@ namespace WebApplication1
             string status = "";
             if (dtnew.Rows.Count > 0)
             {
-                DateTime date = DateTime.ParseExact(dtnew.Rows[0]["BILL_CYCLE_CODE"].ToString() + "01", "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
+                DateTime date = DateTime.ParseExact(dtnew.Rows[0]["BILL_CYCLE_CODE"].ToString() + "01", "yyyyMMdd", CultureInfo.InvariantCulture);
                 foreach (DataRow dr in dtnew.Rows)
                 {
                     if (dr["PERM_DISCON_DATE"].ToString() != "")
@@ -265,7 +265,7 @@ namespace WebApplication1
                 }
             }
 
-            byte[] Result = System.Text.Encoding.UTF8.GetBytes(DataTableToJSONWithJSONNet(dtResult));
+            byte[] Result = Encoding.UTF8.GetBytes(DataTableToJSONWithJSONNet(dtResult));
             WebOperationContext.Current.OutgoingResponse.ContentType = "text/plain";
             MemoryStream memo = new MemoryStream(Result);
             return memo;

@@ -216,7 +216,6 @@ namespace WebApplication1
 
         public Stream GetConsumerInfo(string ConsumerNumber)
         {
-            DataTable dt = new DataTable();
             DateTime now = DateTime.Now;
             now = now.AddMonths(-2);
             DateTime firstDay = new DateTime(now.Year, now.Month, 1);
@@ -701,16 +700,12 @@ namespace WebApplication1
 
         public string DataTableToJSONWithJSONNet(DataTable table)
         {
-            string JSONString = string.Empty;
-
-            JSONString = Newtonsoft.Json.JsonConvert.SerializeObject(table);
-            return JSONString;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(table);
         }
 
         public List<BillModel> GetBillList(DataTable dt)
         {
-            List<BillModel> items = new List<BillModel>();
-            items = dt.Rows.Cast<DataRow>().Select(dr => new BillModel
+            List<BillModel> items = dt.Rows.Cast<DataRow>().Select(dr => new BillModel
             {
                 ConsumerNo = Convert.ToInt32(dr["CONSUMER_NUMBER"]),
                 ConsumerName = dr["CUSTOMER_NAME"].ToString(),
@@ -763,11 +758,11 @@ namespace WebApplication1
                     {
                         if (j < table.Columns.Count - 1)
                         {
-                            JSONString.Append("\"" + table.Columns[j].ColumnName.ToString() + "\":" + Newtonsoft.Json.JsonConvert.ToString(table.Rows[i][j].ToString()) + ",");
+                            JSONString.Append("\"" + table.Columns[j].ColumnName + "\":" + Newtonsoft.Json.JsonConvert.ToString(table.Rows[i][j].ToString()) + ",");
                         }
                         else if (j == table.Columns.Count - 1)
                         {
-                            JSONString.Append("\"" + table.Columns[j].ColumnName.ToString() + "\":" + Newtonsoft.Json.JsonConvert.ToString(table.Rows[i][j].ToString()));
+                            JSONString.Append("\"" + table.Columns[j].ColumnName + "\":" + Newtonsoft.Json.JsonConvert.ToString(table.Rows[i][j].ToString()));
                         }
                     }
 

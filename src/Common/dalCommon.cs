@@ -24,10 +24,10 @@ namespace WebApplication1.Common
                 DataTable dt = new DataTable();
                 // Both sides are upper-cased, so location codes match regardless of case. When
                 // several mappings exist, ordering by DB_NAME makes the first row the one used.
-                string ConString = "SELECT BC_DB_LOCATION.LOCATION_CODE,BC_DATABASE_CONFIG.* FROM BC_DB_LOCATION INNER JOIN BC_DATABASE_CONFIG ON BC_DATABASE_CONFIG.ID = BC_DB_LOCATION.DBCONFIG_ID  WHERE  UPPER(BC_DB_LOCATION.LOCATION_CODE)=:LocationCode ORDER BY DB_NAME, LOCATION_CODE";
+                string query = "SELECT BC_DB_LOCATION.LOCATION_CODE,BC_DATABASE_CONFIG.* FROM BC_DB_LOCATION INNER JOIN BC_DATABASE_CONFIG ON BC_DATABASE_CONFIG.ID = BC_DB_LOCATION.DBCONFIG_ID  WHERE  UPPER(BC_DB_LOCATION.LOCATION_CODE)=:LocationCode ORDER BY DB_NAME, LOCATION_CODE";
                 using (OracleConnection con = new OracleConnection(constr))
                 {
-                    using (OracleCommand cmd = new OracleCommand(ConString, con))
+                    using (OracleCommand cmd = new OracleCommand(query, con))
                     {
                         // A null LocationCode throws here, before any query runs.
                         cmd.Parameters.AddWithValue("LocationCode", LocationCode.ToUpper());
